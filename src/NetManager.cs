@@ -29,6 +29,9 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 	public float	m_fBundleVersion = 0f;
 	public int		m_iBundleVersionCode = 0;
 
+	[Header("서버 주소")]
+	public string	m_sServerUrl = "ws://game-server.example:7000";
+
     // WebSocket , 소켓 //////////////////////////////////////////////////////////////////////////////
    
     private Queue<byte[]> m_receives = new Queue<byte[]>();
@@ -288,7 +291,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 			return;
 		}
 
-		webSocket = new WebSocketUnity("ws://game-server.example:7000", this);
+		webSocket = new WebSocketUnity(m_sServerUrl, this);
 
 		webSocket.Open();
 	}
