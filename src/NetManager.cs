@@ -191,7 +191,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
         tempname = System.Text.Encoding.UTF8.GetBytes(in_Name);
         System.Buffer.BlockCopy(tempname, 0, tempcontent, 0, tempname.Length);
 
-        iname = tempname.Length-1;
+        iname = tempname.Length;
 
         tempname = System.Text.Encoding.UTF8.GetBytes(in_Type);
         System.Buffer.BlockCopy(tempname, 0, tempcontent, iname, tempname.Length);
@@ -734,9 +734,9 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 						}
 						if (bType == 0)
 						{
-							for (i = 0; i < m_Ranking_Info2.Length; ++i)
+							for (i = 0; i < m_Ranking_Info1.Length; ++i)
 							{
-								m_Ranking_Info2[i].Socre = 0;
+								m_Ranking_Info1[i].Socre = 0;
 							}
 						}
 
@@ -1216,7 +1216,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 			m_iTime[1] = 59;
 			m_iTime[0]--;
 
-			if (m_iTime[0] <= 0)
+			if (m_iTime[0] < 0)
 			{
 				m_iHeart++;
 
