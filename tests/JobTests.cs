@@ -43,6 +43,7 @@ public class JobTests : IDisposable
 	// 이 답들을 가진 서버에 연결하고 until 까지 루프
 	private void Play(string replies, Func<bool> until, double seconds = 5)
 	{
+		Private("m_iTcp_Tick").SetValue(s_Net, 0);
 		m_Server = new GameServer(replies.Split('\n'));
 		s_Net.m_sServerUrl = "ws://127.0.0.1:" + m_Server.m_iPort;
 		s_Net.Connect();
@@ -51,10 +52,16 @@ public class JobTests : IDisposable
 	}
 
 	// 서버가 받은 요청들이 이것이 될 때까지
-	private void Play(string replies, params string[] requests)
+	private void Play(string replies, string requests)
 	{
-		Play(replies, () => Requests().SequenceEqual(requests));
-		Assert.Equal(requests, Requests());
+		Play(replies, () => Asked() == requests);
+		Assert.Equal(requests, Asked());
+	}
+
+	// 킵얼라이브 9 는 빼고
+	private string Asked()
+	{
+		return string.Join("|", Requests().Where(request => request != "9 0900"));
 	}
 
 	private string[] Requests()
@@ -106,13 +113,12 @@ public class JobTests : IDisposable
 	[Fact]
 	public void KeepAlive_PingsEveryTenSeconds_EverySeventhAlsoAsksRewardTimeAndRanking1()
 	{
-		int tick = (int) Private("m_iTcp_Tick").GetValue(s_Net);
 		Play("", () => false, 72);
 
 		string[] pings = string.Join(" ", Requests().Skip(1).Select(request => request.Split(' ')[0])).Replace("9 39 23", "7th").Split(' ');
 		Assert.InRange(pings.Length, 7, 8);
 		Assert.All(pings, ping => Assert.Contains(ping, new[] { "9", "7th" }));
-		Assert.Equal(6 - tick, Array.IndexOf(pings, "7th"));
+		Assert.Equal(6, Array.IndexOf(pings, "7th"));
 	}
 
 	[Theory]
@@ -150,13 +156,13 @@ public class JobTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData(5, 400)]
-	[InlineData(2, 900, "20 8403000000000000")]
-	public void UserInfo_SetsThePlayer_LoadsTheMain_AsksRanking1AndRewardTime(int storedRank, int highScore, params string[] upload)
+	[InlineData(5, 400, "")]
+	[InlineData(2, 900, "|20 8403000000000000")]
+	public void UserInfo_SetsThePlayer_LoadsTheMain_AsksRanking1AndRewardTime(int storedRank, int highScore, string upload)
 	{
 		PlayerPrefs.SetInt("RankingNumber78", storedRank);
 		PlayerPrefs.SetInt("HighScore78", 900);
-		Play("8: " + USER_INFO.Replace("q77", "q78"), new[] { "8 0800", "23 ", "39 " }.Concat(upload).ToArray());
+		Play("8: " + USER_INFO.Replace("q77", "q78"), "8 0800|23 |39 " + upload);
 
 		Assert.Equal("78", s_Net.GetKey());
 		Assert.Equal((3, 100, 5000UL, 9, 250), (s_Net.m_iHeart, s_Net.m_iMoney, s_Net.m_iTHighScore, s_Net.m_iRanking, s_Net.m_iCoin));
@@ -182,14 +188,14 @@ public class JobTests : IDisposable
 	{
 		s_Net.m_Ranking_Info1[5].Socre = 9;
 		s_Net.m_Ranking_Info2[0].Socre = 123;
-		Play("8: " + USER_INFO + "\n23: 23 b0 i4 q5000 q5000 s\"Alice\" " + PAGE + "\n23: 23 b1 i4 q5000 q3000 s\"Bob\" " + END + "\n24: 23 b255", "8 0800", "23 ", "39 ");
+		Play("8: " + USER_INFO + "\n23: 23 b0 i4 q5000 q5000 s\"Alice\" " + PAGE + "\n23: 23 b1 i4 q5000 q3000 s\"Bob\" " + END + "\n24: 23 b255", "8 0800|23 |39 ");
 		Netdll.pNet.PutInit();
 		Netdll.pNet.PutWORD(23);
 		s_Net.Send();
-		PlayerLoop.Run(5, () => Requests().Length == 6);
+		PlayerLoop.Run(5, () => Asked() == "8 0800|23 |39 |23 |24 |24 ");
 		PlayerLoop.Run(0.1);
 
-		Assert.Equal(new[] { "8 0800", "23 ", "39 ", "23 ", "24 ", "24 " }, Requests());
+		Assert.Equal("8 0800|23 |39 |23 |24 |24 ", Asked());
 		Assert.Equal((4, 5000UL), (s_Net.m_iRankingNum1, s_Net.m_iScore1));
 		Assert.Equal(new[] { "1 Alice 5000", "2 Bob 3000" }, s_Net.m_Ranking_Info1.Take(2).Select(info => info.Num + " " + info.NickName + " " + info.Socre));
 		Assert.Equal(0UL, s_Net.m_Ranking_Info1[5].Socre);
@@ -199,7 +205,7 @@ public class JobTests : IDisposable
 	[Fact]
 	public void Ranking2_FillsByPages_PlacesThePlayerAndMovesHimUp_ThenAsksTheNotices()
 	{
-		Play("8: 24 b0 i3 i3 q4000 q5000 s\"Carol\" q3500 s\"Dave\" " + PAGE + "; 24 b1 i3 i3 q4000 q3000 s\"Me\" " + END, "8 0800", "25 ");
+		Play("8: 24 b0 i3 i3 q4000 q5000 s\"Carol\" q3500 s\"Dave\" " + PAGE + "; 24 b1 i3 i3 q4000 q3000 s\"Me\" " + END, "8 0800|25 ");
 
 		Assert.Equal(new[] { "Carol 5000", "Me 4000", "Dave 3500" }, s_Net.m_Ranking_Info2.Take(3).Select(info => info.NickName + " " + info.Socre));
 		Assert.Equal((2, 3), (s_Net.m_iRankingNum2, s_Net.m_iRankingCount));
@@ -209,7 +215,7 @@ public class JobTests : IDisposable
 	[Fact]
 	public void Ranking2_EmptySendsHighScoreZero_Type255AsksTheNotices()
 	{
-		Play("8: 24 b0 i0 i0 q0 " + END + "\n25: 24 b255 i0", "8 0800", "20 0000000000000000", "25 ", "25 ");
+		Play("8: 24 b0 i0 i0 q0 " + END + "\n25: 24 b255 i0", "8 0800|20 0000000000000000|25 |25 ");
 
 		Assert.Equal((-1, 0UL), (s_Net.m_iRankingNum2, s_Net.m_HScore));
 		Assert.Equal(0, PlayerPrefs.GetInt("HighScore" + s_Net.GetKey()));
@@ -219,7 +225,7 @@ public class JobTests : IDisposable
 	public void Notices_FillByIndex_TheEndAsksThePresents()
 	{
 		int count = s_Net.m_NoticeCount;
-		Play("8: 25 b0 s\"T0\" s\"D0\" s\"H0\" b2 s\"T2\" s\"D2\" s\"H2\" b255", "8 0800", "26 ");
+		Play("8: 25 b0 s\"T0\" s\"D0\" s\"H0\" b2 s\"T2\" s\"D2\" s\"H2\" b255", "8 0800|26 ");
 
 		Assert.Equal(new[] { "1 T0 D0 H0", "-2   ", "1 T2 D2 H2" }, s_Net.m_Notice.Take(3).Select(notice => notice.Num + " " + notice.Title + " " + notice.Time + " " + notice.Help));
 		Assert.Equal(count + 1, s_Net.m_NoticeCount);
@@ -228,7 +234,7 @@ public class JobTests : IDisposable
 	[Fact]
 	public void Presents_FillByIndexAndAreCounted_253ClearsThem_BothAskTheInquiries()
 	{
-		Play("8: 26 b3 i9 b1 b1 s\"X\" s\"X\" b253\n27: 26 b1 i12 b2 b100 s\"H1\" s\"D1\" b255", "8 0800", "27 ", "27 ");
+		Play("8: 26 b3 i9 b1 b1 s\"X\" s\"X\" b253\n27: 26 b1 i12 b2 b100 s\"H1\" s\"D1\" b255", "8 0800|27 |27 ");
 
 		Assert.Equal(-2, s_Net.m_Present[3].Num);
 		NOTICE_INFO present = s_Net.m_Present[1];
@@ -250,7 +256,7 @@ public class JobTests : IDisposable
 	[Fact]
 	public void GiftCard_ChunksFillThePicture_OneOutsideIsSkipped_TheLastIsSavedToTheAlbum()
 	{
-		Play("8: 33 s\"g.png\" i8\n34: 34 b1 i6 i4 x00000000; 34 b1 i0 i4 x89504E47\n34: 34 b0 i4 i4 x0D0A1A0A", "8 0800", "34 ", "34 ");
+		Play("8: 33 s\"g.png\" i8\n34: 34 b1 i6 i4 x00000000; 34 b1 i0 i4 x89504E47\n34: 34 b0 i4 i4 x0D0A1A0A", "8 0800|34 |34 ");
 
 		byte[] png = Convert.FromHexString("89504E470D0A1A0A");
 		Assert.Equal(png, s_Net.m_Bytes_PNG);
