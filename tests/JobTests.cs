@@ -40,7 +40,7 @@ public class JobTests : IDisposable
 		return typeof(NetManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
 	}
 
-	// 이 답들을 가진 서버에 연결하고 until 까지 루프
+	// 이 답들을 가진 서버에 연결하고 until 까지 루프 (킵얼라이브의 일곱 번째 39, 23 이 끼지 않게 카운터는 0 에서)
 	private void Play(string replies, Func<bool> until, double seconds = 5)
 	{
 		Private("m_iTcp_Tick").SetValue(s_Net, 0);
