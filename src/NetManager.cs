@@ -196,7 +196,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
         tempname = System.Text.Encoding.UTF8.GetBytes(in_Type);
         System.Buffer.BlockCopy(tempname, 0, tempcontent, iname, tempname.Length);
 
-		return System.Text.Encoding.UTF8.GetString(tempcontent);
+		return System.Text.Encoding.UTF8.GetString(tempcontent, 0, iname + tempname.Length);
 	}
 
 	public int GetDays()
@@ -1070,6 +1070,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 								}
 								catch (System.Exception)
 								{
+									throw;
 								}
 
 								AndroidJavaClass classPlayer	= new AndroidJavaClass("com.unity3d.player.UnityPlayer");

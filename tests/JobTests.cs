@@ -342,6 +342,6 @@ public class JobTests : IDisposable
 
 		Assert.Equal(new byte[] { 8, 0, 21, 0, 9, 0, 0, 0 }, answer);
 		Assert.Equal((DateTime.Now - new DateTime(2015, 12, 1)).Days, s_Net.GetDays());
-		Assert.StartsWith("HeartType\0", s_Net.Copy("Heart", "Type"));
+		Assert.Equal("HeartType", s_Net.Copy("Heart", "Type"));
 	}
 }
