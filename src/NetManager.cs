@@ -749,14 +749,14 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 
 						for (i = 0; i < m_Ranking_Info1.Length; ++i)
 						{
-							ulong nickname = Netdll.pNet.Getint64(); 
+							ulong score = Netdll.pNet.Getint64(); 
 
-							if (nickname == ulong.MaxValue - 1)
+							if (score == ulong.MaxValue - 1)
 							{
 							    break;
 							}
 
-							if (nickname == ulong.MaxValue)
+							if (score == ulong.MaxValue)
 							{
 								m_iD_USER_INFO++;
 
@@ -774,7 +774,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 							}
 							m_Ranking_Info1[m_Ranking1_Index].Num		= m_Ranking1_Index + 1;
 							m_Ranking_Info1[m_Ranking1_Index].NickName	= Netdll.pNet.GetString();
-							m_Ranking_Info1[m_Ranking1_Index].Socre		= nickname;
+							m_Ranking_Info1[m_Ranking1_Index].Socre		= score;
 
 							m_Ranking1_Index++;
 						}
@@ -786,7 +786,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 					{
 						int iLoop = 0;
 						byte bType = 0;
-						ulong nickname = 0;
+						ulong score = 0;
 
 						bType = Netdll.pNet.GetBYTE();
 						m_iRankingCount = Netdll.pNet.Getint();
@@ -800,7 +800,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 						}
 
 						m_iRankingNum2 = (int) Netdll.pNet.Getint();
-						nickname = Netdll.pNet.Getint64();
+						score = Netdll.pNet.Getint64();
 
 						if (bType == 0)
 						{
@@ -810,13 +810,13 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 							}
 						}
 
-						if (nickname == 0)
+						if (score == 0)
 						{
 							m_iRankingNum2 = -1;
 						}
 
-						m_iScore2 = nickname;
-						m_HScore  = nickname;
+						m_iScore2 = score;
+						m_HScore  = score;
 						if (bType == 0)
 						{
 							m_Ranking2_Index = 0;
@@ -824,14 +824,14 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 
 						for (i = 0; i < m_Ranking_Info2.Length; ++i)
 						{
-							nickname = Netdll.pNet.Getint64();
+							score = Netdll.pNet.Getint64();
 
-							if (nickname == ulong.MaxValue - 1)
+							if (score == ulong.MaxValue - 1)
 							{
 							    break;
 							}
 
-							if (nickname == ulong.MaxValue)
+							if (score == ulong.MaxValue)
 							{
 								if (i == 0)
 								{
@@ -858,7 +858,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 
 							m_Ranking_Info2[m_Ranking2_Index].Num		= m_Ranking2_Index + 1;
 							m_Ranking_Info2[m_Ranking2_Index].NickName	= Netdll.pNet.GetString();
-							m_Ranking_Info2[m_Ranking2_Index].Socre		= nickname;
+							m_Ranking_Info2[m_Ranking2_Index].Socre		= score;
 
 							m_Ranking2_Index++;
 						}
