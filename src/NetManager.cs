@@ -740,7 +740,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 							}
 						}
 
-						m_iRankingNum1		= (int) Netdll.pNet.Getint();
+						m_iRankingNum1		= Netdll.pNet.Getint();
 						m_iScore1			= Netdll.pNet.Getint64();
 						if (bType == 0)
 						{
@@ -799,7 +799,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 							break;
 						}
 
-						m_iRankingNum2 = (int) Netdll.pNet.Getint();
+						m_iRankingNum2 = Netdll.pNet.Getint();
 						score = Netdll.pNet.Getint64();
 
 						if (bType == 0)
@@ -907,10 +907,10 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 							break;
 						}
 
-						m_Notice[(int) bType].Num	= 1;
-						m_Notice[(int) bType].Title = Netdll.pNet.GetString();
-						m_Notice[(int) bType].Time  = Netdll.pNet.GetString();
-						m_Notice[(int) bType].Help  = Netdll.pNet.GetString();
+						m_Notice[bType].Num	= 1;
+						m_Notice[bType].Title = Netdll.pNet.GetString();
+						m_Notice[bType].Time  = Netdll.pNet.GetString();
+						m_Notice[bType].Help  = Netdll.pNet.GetString();
 					}
 					break;
 				case 26:
@@ -958,12 +958,12 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 								break;
 							}
 
-							m_Present[(int) bType].Num = 1;
-							m_Present[(int)bType].idx = Netdll.pNet.Getint();
-							m_Present[(int ) bType].bType = Netdll.pNet.GetBYTE();
-							m_Present[(int ) bType].bTypeCount = Netdll.pNet.GetBYTE();
-							m_Present[(int) bType].Help = Netdll.pNet.GetString();
-							m_Present[(int) bType].Time = Netdll.pNet.GetString();
+							m_Present[bType].Num = 1;
+							m_Present[bType].idx = Netdll.pNet.Getint();
+							m_Present[bType].bType = Netdll.pNet.GetBYTE();
+							m_Present[bType].bTypeCount = Netdll.pNet.GetBYTE();
+							m_Present[bType].Help = Netdll.pNet.GetString();
+							m_Present[bType].Time = Netdll.pNet.GetString();
 							m_Present_Count++;
 						}
 					}
@@ -996,11 +996,11 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 							break;
 						}
 
-						m_Contact[(int) bType].Num		= 1;
-						m_Contact[(int) bType].Title	= Netdll.pNet.GetString();
-						m_Contact[(int) bType].Time		= Netdll.pNet.GetString();
-						m_Contact[(int) bType].Help		= Netdll.pNet.GetString();
-						m_Contact[(int) bType].RetHelp	= Netdll.pNet.GetString();
+						m_Contact[bType].Num		= 1;
+						m_Contact[bType].Title	= Netdll.pNet.GetString();
+						m_Contact[bType].Time		= Netdll.pNet.GetString();
+						m_Contact[bType].Help		= Netdll.pNet.GetString();
+						m_Contact[bType].RetHelp	= Netdll.pNet.GetString();
 					}
 					break;
 				case 33:
