@@ -184,7 +184,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 	{
 		int iname = 0;
 
-		byte[] tempname    = new byte[100];
+		byte[] tempname;
 		byte[] tempcontent = new byte[200];
 
 		//Copy the source to the target array
@@ -450,8 +450,6 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 	public void Ranking2Run()
 	{
 		int i;
-		int iR   = 0;
-		ulong score = 0;
 
 		if (m_iRankingNum2 <= 0)
 		{
@@ -1234,7 +1232,7 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 
 		strL = strL.Replace(".", ":");
 
-		string strT = string.Empty + m_iTime[0].ToString("00:");
+		string strT = m_iTime[0].ToString("00:");
 		strT = strT.Replace(".", ":");
 
 		m_TimeText = strT + strL;
@@ -1257,8 +1255,6 @@ public class NetManager : UserInfo, WebSocketUnityDelegate
 
 		byte[] bytes = tex.EncodeToPNG();
 		Destroy(tex);
-
-		string myDefaultLocation = Application.persistentDataPath + "/" + myFilename;
 
 		string myFolderLocation = "/storage/emulated/0/DCIM/RankingGame/";
 		string myScreenshotLocation = myFolderLocation + myFilename;

@@ -35,7 +35,6 @@ namespace UnityEngine
 	{
 		public static bool runInBackground;
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-		public static string persistentDataPath = Directory.GetCurrentDirectory();
 
 		public static void OpenURL(string url)
 		{
