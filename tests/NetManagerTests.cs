@@ -8,8 +8,8 @@ using ConstDefine;
 using UnityEngine;
 using Xunit;
 
-// 잡마다 테스트 : 씬은 하나 (NetManager 는 프로세스에 하나), 테스트는 차례로 돌고 연결을 끊고 끝난다
-public class JobTests : IDisposable
+// 기능마다 테스트 : 씬은 하나 (NetManager 는 프로세스에 하나), 테스트는 차례로 돌고 연결을 끊고 끝난다
+public class NetManagerTests : IDisposable
 {
 	private const string USER_INFO = "19 q77 i3 i100 q5000 q400 i9 i250 b12 b34 i2";
 	private const string END = "q18446744073709551615";
@@ -19,7 +19,7 @@ public class JobTests : IDisposable
 	private readonly StringWriter m_Output = new StringWriter();
 	private GameServer m_Server;
 
-	static JobTests()
+	static NetManagerTests()
 	{
 		File.Delete("PlayerPrefs.txt");
 		PlayerPrefs.SetInt("SOUND_INFO", 1);
@@ -28,7 +28,7 @@ public class JobTests : IDisposable
 		PlayerLoop.Run(0.1);
 	}
 
-	public JobTests()
+	public NetManagerTests()
 	{
 		Console.SetOut(m_Output);
 	}
